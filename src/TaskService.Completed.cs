@@ -1,11 +1,9 @@
-using DORDEBEX_Common.WareHouse;
 using DORDEBEX_Core;
 using DORDEBEX_Core.BaseExtension;
 using DORDEBEX_Core.BaseRepository;
 using DORDEBEX_Core.BaseServices;
 using DORDEBEX_Core.Enums;
 using DORDEBEX_Core.Helper;
-using DORDEBEX_Core.Utilities;
 using DORDEBEX_ITaskInfoRepository;
 using DORDEBEX_ITaskInfoService;
 using DORDEBEX_Model.Models;

@@ -3,7 +3,6 @@ using Newtonsoft.Json;
 using System.Linq.Expressions;
 using System.Reflection;
 using DORDEBEX_Common;
-using DORDEBEX_Common.Constants;
 using DORDEBEX_Core;
 using DORDEBEX_Core.BaseExtension;
 using DORDEBEX_Core.BaseRepository;
@@ -13,10 +12,7 @@ using DORDEBEX_Core.Enums;
 using DORDEBEX_Core.Extensions.AutofacManager;
 using DORDEBEX_Core.Helper;
 using DORDEBEX_DTO.Basic;
-using DORDEBEX_DTO.BasicInfo;
-using DORDEBEX_DTO.Outbound;
 using DORDEBEX_DTO.Stock;
-using DORDEBEX_IBasicRepository;
 using DORDEBEX_IBasicService;
 using DORDEBEX_IInboundService;
 using DORDEBEX_IOutboundService;
@@ -1017,9 +1013,7 @@ namespace RenmeVia
             }
             else
             {
-                // The argument is order.OrderId, not the detail Id, so this uses the lock records
-                // the service returns for that id.
-                var outStockLockInfo = _outboundService.OutboundStockLockInfoService.GetByOrderDetailId(order.OrderId);
+                var outStockLockInfo = _outboundService.OutboundStockLockInfoService.GetByOrderDetailId(order.Id);
                 if (outStockLockInfo != null && outStockLockInfo.Count > 0)
                 {
                     var stockInfos2 = _stockService.StockInfoService.Repository.GetStockInfosByPalletCodes(outStockLockInfo.Select(x => { return x.PalletCode; }).Distinct().ToList());
@@ -1947,9 +1941,9 @@ namespace RenmeVia
             //判断是否为深度库位
             if (locationInfo.Depth == 2)
             {
-                // Rows 1, 5, 4 and 8 are the deep rows, and each looks at the next row up as its
-                // front location. Other rows, or a front slot with an unknown status, count as
-                // having nothing in front.
+                // Rows 1, 5, 4 and 8 are the deep rows: 1 and 5 look at the next row up as their
+                // front location, 4 and 8 at the row below. Other rows, or a front slot with an
+                // unknown status, count as having nothing in front.
                 if (locationInfo.Row == 1 || locationInfo.Row == 5)
                 {
                     var locationInfo1 = _basicService.LocationInfoService.Repository.QueryFirst(x => x.Row == (locationInfo.Row + 1) && x.Layer == locationInfo.Layer && x.Column == locationInfo.Column && x.RoadwayNo == locationInfo.RoadwayNo);  //查前置货位
@@ -1977,7 +1971,7 @@ namespace RenmeVia
                 else if (locationInfo.Row == 4 || locationInfo.Row == 8)
                 {
                     //取前置元素
-                    var locationInfo1 = _basicService.LocationInfoService.Repository.QueryFirst(x => x.Row == (locationInfo.Row + 1) && x.Layer == locationInfo.Layer && x.Column == locationInfo.Column && x.RoadwayNo == locationInfo.RoadwayNo);  //查前置货位
+                    var locationInfo1 = _basicService.LocationInfoService.Repository.QueryFirst(x => x.Row == (locationInfo.Row - 1) && x.Layer == locationInfo.Layer && x.Column == locationInfo.Column && x.RoadwayNo == locationInfo.RoadwayNo);  //查前置货位
                     if (locationInfo1 != null && locationInfo1.LocationStatus == LocationStatusEnum.InStock.ObjToInt())
                     {
                         return (locationInfo1, LocationStatusEnum.InStock.ObjToInt());
@@ -2095,9 +2089,7 @@ namespace RenmeVia
                     Repository.DeleteData(task);                                                                                                       //删除任务
                     Repository.DeleteAndMoveIntoHty(task,OperateType.Delete);                                                                             //移动到历史记录表
                     DORDEBEX_Common.Log.WriteLog.GetLog("任务日志").Write("出库任务取消成功，托盘条码：" + task.PalletCode, "任务取消");
-                    // Success is returned through Error, so callers see Status false even when the
-                    // cancel worked.
-                    return WebResponseContent.Instance.Error("出库任务取消成功");
+                    return WebResponseContent.Instance.OK("出库任务取消成功");
 
                 }
                 // Types 200 and 204 are treated as inbound. The stock and detail made for them are
@@ -2120,7 +2112,7 @@ namespace RenmeVia
                     Repository.DeleteData(task);                                                                                                       //删除入库任务
                     Repository.DeleteAndMoveIntoHty(task,OperateType.Delete);                                                                             //移动到历史记录表
                     DORDEBEX_Common.Log.WriteLog.GetLog("任务日志").Write("入库任务取消成功，托盘条码：" + task.PalletCode, "任务取消");
-                    return WebResponseContent.Instance.Error("入库任务取消成功");
+                    return WebResponseContent.Instance.OK("入库任务取消成功");
                 }
                 return WebResponseContent.Instance.Error("该任务的任务类型异常，取消失败");
             }

@@ -1,0 +1,35 @@
+namespace DORDEBEX_Core
+{
+    public class WebResponseContent
+    {
+        public bool Status { get; set; }
+        public string Message { get; set; }
+        public object Data { get; set; }
+
+        /// <summary>
+        /// A new reply on every read.
+        /// </summary>
+        public static WebResponseContent Instance => new WebResponseContent();
+
+        public WebResponseContent OK()
+        {
+            Status = true;
+            return this;
+        }
+
+        public WebResponseContent OK(string message = null, object data = null)
+        {
+            Status = true;
+            Message = message;
+            Data = data;
+            return this;
+        }
+
+        public WebResponseContent Error(string message = null)
+        {
+            Status = false;
+            Message = message;
+            return this;
+        }
+    }
+}

@@ -1,0 +1,39 @@
+using DORDEBEX_Core;
+using DORDEBEX_Core.BaseRepository;
+using DORDEBEX_Core.BaseServices;
+using DORDEBEX_IStockRepository;
+using DORDEBEX_IStockService;
+using DORDEBEX_Model.Models;
+
+namespace DORDEBEX_StockService
+{
+    public class StockService : IStockService, IDependency
+    {
+        public StockService(IStockInfoService stockInfoService, IStockInfoDetailService stockInfoDetailService)
+        {
+            StockInfoService = stockInfoService;
+            StockInfoDetailService = stockInfoDetailService;
+        }
+
+        public IStockInfoService StockInfoService { get; }
+        public IStockInfoDetailService StockInfoDetailService { get; }
+    }
+
+    public class StockInfoService : ServiceBase<Dt_StockInfo, IStockInfoRepository>, IStockInfoService, IDependency
+    {
+        public StockInfoService(IStockInfoRepository BaseDal) : base(BaseDal)
+        {
+        }
+
+        public IStockInfoRepository Repository => BaseDal;
+    }
+
+    public class StockInfoDetailService : ServiceBase<Dt_StockInfoDetail, IRepository<Dt_StockInfoDetail>>, IStockInfoDetailService, IDependency
+    {
+        public StockInfoDetailService(IRepository<Dt_StockInfoDetail> BaseDal) : base(BaseDal)
+        {
+        }
+
+        public IRepository<Dt_StockInfoDetail> Repository => BaseDal;
+    }
+}
