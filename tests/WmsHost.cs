@@ -109,3 +109,13 @@ namespace RenmeVia.Tests
         }
     }
 }
+
+namespace RenmeVia.Tests
+{
+    public static class Reply
+    {
+        public static bool Status(this JsonElement reply) => reply.GetProperty("status").GetBoolean();
+
+        public static string Message(this JsonElement reply) => reply.GetProperty("message").GetString();
+    }
+}
