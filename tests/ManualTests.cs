@@ -65,12 +65,15 @@ namespace RenmeVia.Tests
             using var host = new WmsHost();
             host.AddStock("G2", "R01-002-002-002-01", StockStatusEmun.Storage, 1, ("M1", 1));
             host.SetLocation("R01-002-002-002-01", LocationStatusEnum.InStock);
+            host.AddStock("KP6", "R01-003-002-002-01", StockStatusEmun.Storage, 2);
+            host.SetLocation("R01-003-002-002-01", LocationStatusEnum.Pallet);
 
-            Assert.True(host.Post("ManualOutboundDeleteinventory", new { DelKeys = new[] { "G2" } }).Status());
+            Assert.True(host.Post("ManualOutboundDeleteinventory", new { DelKeys = new[] { "G2", "KP6" } }).Status());
 
             Assert.Empty(host.Rows<Dt_StockInfo>());
             Assert.Empty(host.Rows<Dt_StockInfoDetail>());
             Assert.Equal((int)LocationStatusEnum.Free, host.Location("R01-002-002-002-01").LocationStatus);
+            Assert.Equal((int)LocationStatusEnum.Free, host.Location("R01-003-002-002-01").LocationStatus);
         }
 
         [Fact]
