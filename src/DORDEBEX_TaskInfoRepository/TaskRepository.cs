@@ -30,11 +30,5 @@ namespace DORDEBEX_TaskInfoRepository
             }
             return base.AddData(entity);
         }
-
-        public override int AddData(List<Dt_Task> entities)
-        {
-            entities.Where(x => x.TaskNum == 0).ToList().ForEach(x => x.TaskNum = GetTaskNum("SeqTaskNum"));
-            return base.AddData(entities);
-        }
     }
 }

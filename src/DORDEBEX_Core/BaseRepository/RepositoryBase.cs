@@ -34,7 +34,7 @@ namespace DORDEBEX_Core.BaseRepository
             return Save();
         }
 
-        public virtual int AddData(List<T> entities)
+        public int AddData(List<T> entities)
         {
             Db.Set<T>().AddRange(entities);
             return Save();

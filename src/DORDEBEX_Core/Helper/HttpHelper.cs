@@ -6,7 +6,7 @@ namespace DORDEBEX_Core.Helper
 {
     public static class HttpHelper
     {
-        private static readonly HttpClient Client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
+        private static readonly HttpClient Client = new HttpClient();
 
         /// <summary>
         /// Posts data as JSON and reads the reply as T. Throws when the server cannot be reached or
