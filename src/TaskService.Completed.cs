@@ -205,6 +205,14 @@ namespace RenmeVia
                 //解锁库位
                 _basicService.LocationInfoService.UpdateLocationFree(locationInfo, task.TaskNum, StockChangeType.Out.ObjToInt(),false);
                 _basicService.LocationInfoService.Repository.UpdateData(locationInfo);
+                // The front location kept Lock by its own completion is freed once no task uses it.
+                var front = isDepth(locationInfo).Item1;
+                if (front != null && front.LocationStatus == (int)LocationStatusEnum.Lock && Repository.QueryFirst(x => x.SourceAddress == front.LocationCode || x.TargetAddress == front.LocationCode) == null)
+                {
+                    front.LocationStatus = (int)LocationStatusEnum.Free;
+                    _basicService.LocationInfoService.UpdateLocationFree(front, task.TaskNum, StockChangeType.Out.ObjToInt(), false);
+                    _basicService.LocationInfoService.Repository.UpdateData(front);
+                }
 
             }
 
@@ -286,8 +294,8 @@ namespace RenmeVia
             return WebResponseContent.Instance.OK();
         }
         /// <summary>
-        /// True when a task takes from the paired location in the same lane, layer and column. Even
-        /// rows pair with row+1 and odd rows with row-1. For row 4 the pair is row 5.
+        /// True when a task takes from the deep location behind, in the same lane, layer and column.
+        /// Even rows pair with row-1 and odd rows with row+1, as isDepth pairs them.
         /// </summary>
         public bool DepthTask(Dt_Task task)
         {
@@ -296,7 +304,7 @@ namespace RenmeVia
             {
                 if (location.Row % 2 == 0)
                 {
-                    var locations = _locationInfoService.Repository.QueryFirst(x => x.Row == location.Row + 1 && x.Layer == location.Layer && x.Column == location.Column && x.RoadwayNo == location.RoadwayNo);
+                    var locations = _locationInfoService.Repository.QueryFirst(x => x.Row == location.Row - 1 && x.Layer == location.Layer && x.Column == location.Column && x.RoadwayNo == location.RoadwayNo);
                     // locations is null when no paired row exists, and reading LocationCode then
                     // throws.
                     var result = Repository.QueryFirst(x => x.SourceAddress == locations.LocationCode);
@@ -308,7 +316,7 @@ namespace RenmeVia
                 }
                 else
                 {
-                    var locations = _locationInfoService.Repository.QueryFirst(x => x.Row == location.Row - 1 && x.Layer == location.Layer && x.Column == location.Column && x.RoadwayNo == location.RoadwayNo);
+                    var locations = _locationInfoService.Repository.QueryFirst(x => x.Row == location.Row + 1 && x.Layer == location.Layer && x.Column == location.Column && x.RoadwayNo == location.RoadwayNo);
                     var result = Repository.QueryFirst(x => x.SourceAddress == locations.LocationCode);
                     if (result == null)
                     {

@@ -1112,8 +1112,9 @@ namespace RenmeVia
         /// <returns></returns>
         public WebResponseContent RelocationTasks(List<Dt_Task> task)
         {
-            // Adds each task with the location locks its depth situation needs. Some paths return
-            // early, and the later tasks in the list are then not handled.
+            // Adds each task with the location locks its depth situation needs. A failed relocation,
+            // a locked front or a missing location returns early, and the later tasks are then not
+            // handled.
             WebResponseContent responseContent = new WebResponseContent();
             try
             {
@@ -1141,9 +1142,14 @@ namespace RenmeVia
                             }
                             if (count == 0)
                             {
-                                // Returns straight away: the tasks after this one in the list are
-                                // not processed, and this transaction is left without a commit.
-                                return responseContent = RelocationTask(task[i]);
+                                // A failed relocation returns its reply; otherwise the next task of
+                                // the list is handled.
+                                responseContent = RelocationTask(task[i]);
+                                if (!responseContent.Status)
+                                {
+                                    return responseContent;
+                                }
+                                continue;
                             }
                             else
                             {
@@ -2092,22 +2098,25 @@ namespace RenmeVia
                     return WebResponseContent.Instance.OK("出库任务取消成功");
 
                 }
-                // Types 200 and 204 are treated as inbound. The stock and detail made for them are
-                // deleted, and the location at SourceAddress is freed.
+                // Types 200 and 204 are treated as inbound. The stock and detail made for them, if
+                // any, are deleted, and the location reserved at TargetAddress is freed.
                 if (task.TaskType == 200 || task.TaskType == 204)            //任务类型为入库的进行取消
                 {
-                    var location = _basicService.LocationInfoService.Repository.QueryFirst(x => x.LocationCode == task.SourceAddress);        //拿到货位信息
+                    var location = _basicService.LocationInfoService.Repository.QueryFirst(x => x.LocationCode == task.TargetAddress);        //拿到货位信息
                     if (location.LocationStatus == LocationStatusEnum.Lock.ObjToInt() || location.LocationStatus == LocationStatusEnum.PalletLock.ObjToInt())                                                   //恢复货位信息，回退，货位状态为空闲
                     {
                         location.LocationStatus = LocationStatusEnum.Free.ObjToInt();
                     }
                     _basicService.LocationInfoService.Repository.UpdateData(location);//回退货位信息                                    //回退库存信息
                     var stockInfo = _stockService.StockInfoService.Repository.QueryFirst(x => x.PalletCode == task.PalletCode);                    //根据修改货位编码信息拿到对应的库存信息
-                    _stockService.StockInfoService.Repository.DeleteData(stockInfo);                                                            //删除库存信息
-                    var BacthInfo = _stockService.StockInfoDetailService.Repository.QueryFirst(x => x.StockId == stockInfo.Id);                 //查询明细状态
-                    if (BacthInfo != null)
+                    if (stockInfo != null)
                     {
-                        _stockService.StockInfoDetailService.Repository.DeleteData(BacthInfo);                                                      //删除明细
+                        _stockService.StockInfoService.Repository.DeleteData(stockInfo);                                                            //删除库存信息
+                        var BacthInfo = _stockService.StockInfoDetailService.Repository.QueryFirst(x => x.StockId == stockInfo.Id);                 //查询明细状态
+                        if (BacthInfo != null)
+                        {
+                            _stockService.StockInfoDetailService.Repository.DeleteData(BacthInfo);                                                      //删除明细
+                        }
                     }
                     Repository.DeleteData(task);                                                                                                       //删除入库任务
                     Repository.DeleteAndMoveIntoHty(task,OperateType.Delete);                                                                             //移动到历史记录表

@@ -67,6 +67,50 @@ namespace RenmeVia.Tests
             Assert.Equal(2, host.Rows<Dt_StockQuantityChangeRecord>().Count);
         }
 
+        /// <summary>
+        /// Puts the pallets, each with one M1 on its location, out in one order through the route.
+        /// </summary>
+        private static Dictionary<string, int> OutInOneOrder(WmsHost host, params (string Pallet, string Location)[] pallets)
+        {
+            var detail = new Dt_OutboundOrderDetail { OrderId = 1, MaterielCode = "M1", OrderQuantity = pallets.Length, OrderDetailStatus = (int)OrderDetailStatusEnum.Wait };
+            host.Add(detail);
+            foreach (var (pallet, location) in pallets)
+            {
+                host.AddStock(pallet, location, StockStatusEmun.Storage, 1, ("M1", 1));
+                host.SetLocation(location, LocationStatusEnum.InStock);
+            }
+            Assert.True(host.Post($"GenerateOutboundTask?orderDetailId={detail.Id}", pallets.Select(x => new { PalletCode = x.Pallet, UseableQuantity = 1 }).ToArray()).Status());
+            return host.Rows<Dt_Task>().ToDictionary(x => x.PalletCode, x => x.TaskNum);
+        }
+
+        [Fact]
+        public void AFrontOutboundCompletionFreesItsLocationWhileTheFrontAcrossTheAisleIsStillTasked()
+        {
+            using var host = new WmsHost();
+            var tasks = OutInOneOrder(host, ("P1", "R01-002-001-001-01"), ("P2", "R01-003-001-001-01"));
+
+            Assert.True(host.Post($"TaskCompleted?taskNum={tasks["P1"]}").Status());
+
+            Assert.Equal((int)LocationStatusEnum.Free, host.Location("R01-002-001-001-01").LocationStatus);
+            Assert.Equal((int)LocationStatusEnum.Lock, host.Location("R01-003-001-001-01").LocationStatus);
+        }
+
+        [Fact]
+        public void AFrontAndTheDeepPalletBehindItGoingOutInOneOrderLeaveBothLocationsFree()
+        {
+            using var host = new WmsHost();
+            var tasks = OutInOneOrder(host, ("P1", "R01-002-001-001-01"), ("P2", "R01-001-001-001-02"));
+
+            Assert.True(host.Post($"TaskCompleted?taskNum={tasks["P1"]}").Status());
+            // The front stays locked while the task behind it still runs through it.
+            Assert.Equal((int)LocationStatusEnum.Lock, host.Location("R01-002-001-001-01").LocationStatus);
+            Assert.True(host.Post($"TaskCompleted?taskNum={tasks["P2"]}").Status());
+
+            Assert.Equal((int)LocationStatusEnum.Free, host.Location("R01-002-001-001-01").LocationStatus);
+            Assert.Equal((int)LocationStatusEnum.Free, host.Location("R01-001-001-001-02").LocationStatus);
+            Assert.Empty(host.Rows<Dt_Task>());
+        }
+
         [Fact]
         public void PalletOutboundCompletionDeletesTheStockYetWritesItsHistory()
         {

@@ -97,11 +97,12 @@ namespace RenmeVia.Tests
         }
 
         [Fact]
-        public void CancelinventoryOfAnInboundDeletesItsStockAndAnswersOk()
+        public void CancelinventoryOfAnInboundDeletesItsStockAndFreesItsTargetLocation()
         {
             using var host = new WmsHost();
             host.AddStock("G4", null, StockStatusEmun.入库中, 1, ("M1", 1));
-            host.Add(new Dt_Task { TaskNum = 21, TaskType = (int)TaskTypeEnum.Inbound, PalletCode = "G4", SourceAddress = "R01-003-041-001-01" });
+            host.SetLocation("R01-002-001-001-01", LocationStatusEnum.Lock);
+            host.Add(new Dt_Task { TaskNum = 21, TaskType = (int)TaskTypeEnum.Inbound, PalletCode = "G4", SourceAddress = "R01-003-041-001-01", TargetAddress = "R01-002-001-001-01" });
 
             var reply = host.Post("Cancelinventory?taskNum=21");
 
@@ -109,6 +110,22 @@ namespace RenmeVia.Tests
             Assert.Empty(host.Rows<Dt_StockInfo>());
             Assert.Empty(host.Rows<Dt_StockInfoDetail>());
             Assert.Empty(host.Rows<Dt_Task>());
+            Assert.Equal((int)LocationStatusEnum.Free, host.Location("R01-002-001-001-01").LocationStatus);
+        }
+
+        [Fact]
+        public void CancelinventoryOfAPalletInboundWithoutStockFreesItsPalletLocation()
+        {
+            using var host = new WmsHost();
+            host.Post("GenerateInboundTask?stationCode=R01-003-041-001-01&taskType=204&palletCode=KP9");
+            var task = Assert.Single(host.Rows<Dt_Task>());
+
+            var reply = host.Post($"Cancelinventory?taskNum={task.TaskNum}");
+
+            Assert.Equal((true, "入库任务取消成功"), (reply.Status(), reply.Message()));
+            Assert.Empty(host.Rows<Dt_Task>());
+            Assert.Equal(task.TaskNum, Assert.Single(host.Rows<Dt_Task_Hty>()).TaskNum);
+            Assert.Equal((int)LocationStatusEnum.Free, host.Location(task.TargetAddress).LocationStatus);
         }
 
         [Fact]

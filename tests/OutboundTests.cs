@@ -60,24 +60,29 @@ namespace RenmeVia.Tests
         }
 
         [Fact]
-        public void AGoodsPalletInFrontOfADeepRow4LocationIsRelocatedBeforeTheOutbound()
+        public void EachGoodsPalletInFrontOfADeepRow4LocationOfABatchIsRelocatedBeforeTheOutbound()
         {
             using var host = new WmsHost();
-            var detail = Detail("M1", 1);
+            var detail = Detail("M1", 2);
             host.Add(detail);
             StockIn(host, "D1", "R01-004-002-001-02", "M1", 1);
+            StockIn(host, "D2", "R01-004-003-001-02", "M1", 1);
             // Row 3 stands in front of row 4.
             StockIn(host, "F1", "R01-003-002-001-01", "M9", 1);
+            StockIn(host, "F2", "R01-003-003-001-01", "M9", 1);
 
             Assert.True(host.Post($"GenerateOutboundTask?orderDetailId={detail.Id}", Array.Empty<object>()).Status());
 
             var tasks = host.Rows<Dt_Task>();
-            var relocation = Assert.Single(tasks, x => x.TaskType == (int)TaskTypeEnum.Relocation);
-            Assert.Equal(("F1", "R01-003-002-001-01"), (relocation.PalletCode, relocation.SourceAddress));
-            Assert.Equal((int)LocationStatusEnum.Lock, host.Location(relocation.TargetAddress).LocationStatus);
-            Assert.Equal("R01-004-002-001-02", Assert.Single(tasks, x => x.TaskType == (int)TaskTypeEnum.Outbound).SourceAddress);
+            var relocations = tasks.Where(x => x.TaskType == (int)TaskTypeEnum.Relocation).OrderBy(x => x.PalletCode).ToList();
+            Assert.Equal(new[] { ("F1", "R01-003-002-001-01"), ("F2", "R01-003-003-001-01") }, relocations.Select(x => (x.PalletCode, x.SourceAddress)));
+            Assert.All(relocations, x => Assert.Equal((int)LocationStatusEnum.Lock, host.Location(x.TargetAddress).LocationStatus));
+            Assert.Equal(new[] { "R01-004-002-001-02", "R01-004-003-001-02" }, tasks.Where(x => x.TaskType == (int)TaskTypeEnum.Outbound).Select(x => x.SourceAddress).OrderBy(x => x));
             Assert.Equal((int)LocationStatusEnum.Lock, host.Location("R01-003-002-001-01").LocationStatus);
             Assert.Equal((int)StockStatusEmun.RelocationTask, host.Rows<Dt_StockInfo>().Single(x => x.PalletCode == "F1").StockStatus);
+            var locks = host.Rows<Dt_OutStockLockInfo>();
+            Assert.Equal(2, locks.Count);
+            Assert.All(locks, x => Assert.Equal(x.PalletCode, tasks.Single(t => t.TaskNum == x.TaskNum).PalletCode));
         }
 
         [Fact]
