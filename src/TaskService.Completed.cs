@@ -211,7 +211,6 @@ namespace RenmeVia
                 {
                     front.LocationStatus = (int)LocationStatusEnum.Free;
                     _basicService.LocationInfoService.UpdateLocationFree(front, task.TaskNum, StockChangeType.Out.ObjToInt(), false);
-                    _basicService.LocationInfoService.Repository.UpdateData(front);
                 }
 
             }

@@ -72,12 +72,11 @@ namespace RenmeVia.Tests
         /// </summary>
         private static Dictionary<string, int> OutInOneOrder(WmsHost host, params (string Pallet, string Location)[] pallets)
         {
-            var detail = new Dt_OutboundOrderDetail { OrderId = 1, MaterielCode = "M1", OrderQuantity = pallets.Length, OrderDetailStatus = (int)OrderDetailStatusEnum.Wait };
+            var detail = OutboundTests.Detail("M1", pallets.Length);
             host.Add(detail);
             foreach (var (pallet, location) in pallets)
             {
-                host.AddStock(pallet, location, StockStatusEmun.Storage, 1, ("M1", 1));
-                host.SetLocation(location, LocationStatusEnum.InStock);
+                OutboundTests.StockIn(host, pallet, location, "M1", 1);
             }
             Assert.True(host.Post($"GenerateOutboundTask?orderDetailId={detail.Id}", pallets.Select(x => new { PalletCode = x.Pallet, UseableQuantity = 1 }).ToArray()).Status());
             return host.Rows<Dt_Task>().ToDictionary(x => x.PalletCode, x => x.TaskNum);

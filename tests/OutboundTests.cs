@@ -6,12 +6,12 @@ namespace RenmeVia.Tests
 {
     public class OutboundTests
     {
-        private static Dt_OutboundOrderDetail Detail(string materiel, decimal quantity, OrderDetailStatusEnum status = OrderDetailStatusEnum.Wait)
+        internal static Dt_OutboundOrderDetail Detail(string materiel, decimal quantity, OrderDetailStatusEnum status = OrderDetailStatusEnum.Wait)
         {
             return new Dt_OutboundOrderDetail { OrderId = 1, MaterielCode = materiel, OrderQuantity = quantity, OrderDetailStatus = (int)status };
         }
 
-        private static void StockIn(WmsHost host, string pallet, string location, string materiel, decimal quantity)
+        internal static void StockIn(WmsHost host, string pallet, string location, string materiel, decimal quantity)
         {
             host.AddStock(pallet, location, StockStatusEmun.Storage, 1, (materiel, quantity));
             host.SetLocation(location, LocationStatusEnum.InStock);

@@ -11,12 +11,6 @@ namespace DORDEBEX_Core
         /// </summary>
         public static WebResponseContent Instance => new WebResponseContent();
 
-        public WebResponseContent OK()
-        {
-            Status = true;
-            return this;
-        }
-
         public WebResponseContent OK(string message = null, object data = null)
         {
             Status = true;
