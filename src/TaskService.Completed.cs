@@ -29,13 +29,10 @@ namespace RenmeVia
                 }
 
                 // Dispatches by enum name plus "TaskCompleted", so Inbound runs
-                // InboundTaskCompleted. The target must take a single Dt_Task.
-                var method = this.GetType().GetMethod(((TaskTypeEnum)task.TaskType).ToString()+ "TaskCompleted");
+                // InboundTaskCompleted. The overload taking a single Dt_Task is the one called.
+                var method = this.GetType().GetMethod(((TaskTypeEnum)task.TaskType).ToString()+ "TaskCompleted", new[] { typeof(Dt_Task) });
                 if (method != null)
                 {
-                    // A method whose name matches but whose parameters differ, such as
-                    // RelocationTaskCompleted taking GenerateInv2, throws here. The catch turns
-                    // that into an error reply.
                     var response = (WebResponseContent)method.Invoke(this, new object[] { task });
                     if (response != null)
                     {
@@ -62,18 +59,20 @@ namespace RenmeVia
             var batchs = _stockService.StockInfoDetailService.Repository.QueryFirst(x => x.OrderNo == task.PalletCode);
 
             #region 操作前检查
-            // The result of the check is not looked at. A null stock or location throws further
-            // down.
             var checkResult = CheckCompleted(stockInfo, locationInfo);
+            if (!checkResult.Item1)
+            {
+                return WebResponseContent.Instance.Error(checkResult.Item2);
+            }
             #endregion
 
             //更新库存信息，库位信息
             if (stockInfo.MaterialType == 2 )
             {
-                // An empty pallet is renamed "KTP" plus the time in HHmmss, so two that finish in
-                // the same second get the same code.
+                // An empty pallet is renamed "KTP" plus the time in HHmmss and its task number, so
+                // each gets its own code.
                 var time = DateTime.Now.ToString("HHmmss");
-                stockInfo.PalletCode = "KTP" + time;
+                stockInfo.PalletCode = "KTP" + time + task.TaskNum;
             }
             stockInfo.LocationCode = task.TargetAddress;
             stockInfo.StockStatus = (int)StockStatusEmun.Storage;
@@ -127,6 +126,10 @@ namespace RenmeVia
             var locationInfo = _basicService.LocationInfoService.Repository.QueryFirst(x => x.LocationCode == task.TargetAddress);
             #region 操作前检查
             var checkResult = CheckCompleted(stockInfo, locationInfo);
+            if (!checkResult.Item1)
+            {
+                return WebResponseContent.Instance.Error(checkResult.Item2);
+            }
             #endregion
 
             //更新库存信息，库位信息
@@ -179,6 +182,10 @@ namespace RenmeVia
             var locationInfo = _basicService.LocationInfoService.Repository.QueryFirst(x => x.LocationCode == task.SourceAddress);
             #region 操作前检查
             var checkResult = CheckCompleted(stockInfo, locationInfo);
+            if (!checkResult.Item1)
+            {
+                return WebResponseContent.Instance.Error(checkResult.Item2);
+            }
             #endregion
 
             //修改库存状态
@@ -245,6 +252,10 @@ namespace RenmeVia
             var locationInfo = _basicService.LocationInfoService.Repository.QueryFirst(x => x.LocationCode == task.SourceAddress);
             #region 操作前检查
             var checkResult = CheckCompleted(stockInfo, locationInfo);
+            if (!checkResult.Item1)
+            {
+                return WebResponseContent.Instance.Error(checkResult.Item2);
+            }
             #endregion
 
             //修改库存状态
@@ -269,6 +280,20 @@ namespace RenmeVia
             return WebResponseContent.Instance.OK();
         }
 
+        /// <summary>
+        /// 移库任务完成（任务）: moves the pallet by the task's addresses and the task to history.
+        /// </summary>
+        /// <param name="task"></param>
+        /// <returns></returns>
+        public WebResponseContent RelocationTaskCompleted(Dt_Task task)
+        {
+            var response = RelocationTaskCompleted(new ITaskService.GenerateInv2 { PalletCode = task.PalletCode, SourceAddress = task.SourceAddress, TargetAddress = task.TargetAddress });
+            task.TaskStatus = InTaskStatusEnum.InFinish.ObjToInt();
+            Repository.DeleteAndMoveIntoHty(task,
+                App.User.UserId == 0 ? OperateType.自动作业 : OperateType.NoAuto
+            );
+            return response;
+        }
         /// <summary>
         /// 移库任务完成
         /// </summary>

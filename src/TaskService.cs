@@ -557,6 +557,7 @@ namespace RenmeVia
             }
             catch (Exception ex)
             {
+                _unitOfWorkManage.RollbackTran();
                 return response = WebResponseContent.Instance.Error("生成入库任务出错，出错信息:" + ex.Message);
 
             }
@@ -627,7 +628,8 @@ namespace RenmeVia
             }
             catch (Exception)
             {
-                // Rethrows as it is. An open transaction is not rolled back here.
+                // Rolls back an open transaction and rethrows.
+                _unitOfWorkManage.RollbackTran();
                 throw;
             }
 
@@ -753,7 +755,7 @@ namespace RenmeVia
             }
             catch (Exception ex)
             {
-
+                _unitOfWorkManage.RollbackTran();
                 return WebResponseContent.Instance.Error("系统巷道入库接口解析错误：错误：" + ex.Message);
             }
         }
@@ -896,6 +898,7 @@ namespace RenmeVia
             }
             catch (Exception)
             {
+                _unitOfWorkManage.RollbackTran();
                 throw;
             }
         }
@@ -1057,14 +1060,9 @@ namespace RenmeVia
                 // Tasks are ordered by Depth, so depth-1 locations are handled before the depth-2
                 // ones behind them.
                 responseContent = RelocationTasks(tasks.OrderBy(x => x.Depth).ToList());
-                if (responseContent.Status)
-                {
-                    // This commit and the one below run against a single BeginTran, and
-                    // RelocationTasks opens its own one. Nesting depends on how IUnitOfWorkManage
-                    // counts these calls.
-                    _unitOfWorkManage.CommitTran();
-                }
-                else
+                // The tasks stay in this transaction until the commit below, so a failed stock
+                // lock rolls them back with it.
+                if (!responseContent.Status)
                 {
                     _unitOfWorkManage.RollbackTran();
                     return responseContent;
@@ -1196,9 +1194,9 @@ namespace RenmeVia
                     }
                     else
                     {
-                        // A missing location returns OK with the message "任务异常" and stops the loop
-                        // without a commit.
-                        return responseContent = WebResponseContent.Instance.OK("任务异常", null);
+                        // A missing location returns an error with the message "任务异常" and stops the
+                        // loop without a commit.
+                        return responseContent = WebResponseContent.Instance.Error("任务异常");
                     }
                 }
                 _unitOfWorkManage.CommitTran();
@@ -1241,8 +1239,8 @@ namespace RenmeVia
                         {
                             var Results = AddRelocationTask(Result.Item1, stockInfo, task);//创建移库任务
                             
-                            // AddRelocationTask always returns the given task, so this check
-                            // really depends on a free location having been found.
+                            // AddRelocationTask returns the relocation task and its target, both
+                            // null when no free location was found.
                             if (Results.Item1!=null && Results.Item2!=null)
                             {
                                 //锁定原货位
@@ -1800,10 +1798,11 @@ namespace RenmeVia
             // Picks a free location in the same lane to move the blocking pallet to. When it is
             // null, nothing is added and the caller reports failure.
             Dt_LocationInfo location1 = _basicService.LocationInfoService.AssignLocation(location.RoadwayNo);//适配确认
+            Dt_Task task1 = null;
             if (location1 != null)
             {
                 #region AddRelocationTask
-                var task1 = new Dt_Task
+                task1 = new Dt_Task
                 {
                     CurrentAddress = location.LocationCode,
                     Grade = 0,
@@ -1827,7 +1826,7 @@ namespace RenmeVia
                 _stockService.StockInfoService.UpdateData(stockInfo);
 
             }
-            return (task, location1);
+            return (task1, location1);
         }
         /// <summary>
         /// 出库任务生成（批量）
@@ -1934,6 +1933,7 @@ namespace RenmeVia
             }
             catch (Exception ex)
             {
+                _unitOfWorkManage.RollbackTran();
                 return WebResponseContent.Instance.Error(ex.Message);
             }
         }

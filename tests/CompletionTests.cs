@@ -30,6 +30,36 @@ namespace RenmeVia.Tests
         }
 
         [Fact]
+        public void EmptyPalletsInboundOneAfterTheOtherGetTheirOwnKtpCodes()
+        {
+            using var host = new WmsHost();
+            foreach (var pallet in new[] { "E1", "E2" })
+            {
+                var reply = host.Post("GenerateInventoryInformation", new { PalletCode = pallet, SourceAddress = "R01-003-041-011-01" });
+                Assert.True(host.Post($"TaskCompleted?taskNum={reply.GetProperty("data").GetProperty("taskNum").GetInt32()}").Status());
+            }
+
+            var codes = host.Rows<Dt_StockInfo>().Select(x => x.PalletCode).ToList();
+            Assert.All(codes, x => Assert.StartsWith("KTP", x));
+            Assert.Equal(2, codes.Distinct().Count());
+        }
+
+        [Fact]
+        public void ACompletionWithoutItsStockOrLocationAnswersWhichIsMissingAndChangesNothing()
+        {
+            using var host = new WmsHost();
+            host.AddStock("P3", null, StockStatusEmun.入库中, 0, ("M1", 4));
+            host.Add(new Dt_Task { TaskNum = 10, TaskType = (int)TaskTypeEnum.Inbound, PalletCode = "P3", TargetAddress = "R09-002-001-001-01" },
+                new Dt_Task { TaskNum = 11, TaskType = (int)TaskTypeEnum.Outbound, PalletCode = "P4", SourceAddress = "R01-002-001-001-01" });
+
+            Assert.Equal("未找到货位信息", host.Post("TaskCompleted?taskNum=10").Message());
+            Assert.Equal("未找到组盘信息", host.Post("TaskCompleted?taskNum=11").Message());
+
+            Assert.Equal(((string)null, (int)StockStatusEmun.入库中), host.Rows<Dt_StockInfo>().Select(x => (x.LocationCode, x.StockStatus)).Single());
+            Assert.Equal(2, host.Rows<Dt_Task>().Count);
+        }
+
+        [Fact]
         public void PalletInboundCompletionMakesTheEmptyPalletStockAndMarksThePalletLocation()
         {
             using var host = new WmsHost();

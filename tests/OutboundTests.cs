@@ -83,6 +83,15 @@ namespace RenmeVia.Tests
             var locks = host.Rows<Dt_OutStockLockInfo>();
             Assert.Equal(2, locks.Count);
             Assert.All(locks, x => Assert.Equal(x.PalletCode, tasks.Single(t => t.TaskNum == x.TaskNum).PalletCode));
+            // The relocation locks are recorded under the relocation task's number.
+            var records = host.Rows<Dt_LocationStatusChangeRecord>();
+            Assert.All(relocations, x => Assert.Equal(new[] { x.TaskNum, x.TaskNum }, records.Where(r => r.LocationCode == x.SourceAddress || r.LocationCode == x.TargetAddress).Select(r => r.TaskNum)));
+
+            Assert.True(host.Post($"TaskCompleted?taskNum={relocations[0].TaskNum}").Status());
+
+            Assert.Equal(relocations[0].TargetAddress, host.Rows<Dt_StockInfo>().Single(x => x.PalletCode == "F1").LocationCode);
+            Assert.Equal((int)LocationStatusEnum.Free, host.Location("R01-003-002-001-01").LocationStatus);
+            Assert.Equal(relocations[0].TaskNum, Assert.Single(host.Rows<Dt_Task_Hty>()).TaskNum);
         }
 
         [Fact]
@@ -120,6 +129,22 @@ namespace RenmeVia.Tests
             Assert.Empty(host.Rows<Dt_OutStockLockInfo>());
             Assert.Equal((int)LocationStatusEnum.InStock, host.Location("R02-002-001-001-01").LocationStatus);
             Assert.All(host.Rows<Dt_OutboundOrderDetail>(), x => Assert.Equal((int)OrderDetailStatusEnum.Wait, x.OrderDetailStatus));
+        }
+
+        [Fact]
+        public void ABatchWhoseStockLockFailsKeepsNoTaskOfIt()
+        {
+            using var host = new WmsHost();
+            var first = Detail("M1", 1);
+            var second = Detail("M1", 1);
+            host.Add(first, second);
+            // Both details get the one M1 pallet, and locking it twice fails.
+            StockIn(host, "P8", "R02-002-001-001-01", "M1", 1);
+
+            Assert.False(host.Post("GenerateOutboundTasks", new[] { first.Id, second.Id }).Status());
+
+            Assert.Empty(host.Rows<Dt_Task>());
+            Assert.Equal((int)LocationStatusEnum.InStock, host.Location("R02-002-001-001-01").LocationStatus);
         }
 
         [Fact]
