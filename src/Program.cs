@@ -43,7 +43,3 @@ app.MapControllers();
 app.Run();
 
 record SiteData(List<Dt_RoadwayInfo> Dt_RoadwayInfo, List<Dt_LocationInfo> Dt_LocationInfo, List<Dt_AreaInfo> Dt_AreaInfo, List<Dt_AreaRouter> Dt_AreaRouter, List<Dt_CachePoint> Dt_CachePoint);
-
-public partial class Program
-{
-}

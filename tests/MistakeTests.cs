@@ -6,7 +6,7 @@ namespace RenmeVia.Tests
     public class MistakeTests
     {
         [Fact]
-        public void AnEmptyOrUnknownCodeAnswersItsErrorMessageInEachJobGroup()
+        public void AnEmptyOrUnknownCodeAnswersItsErrorMessageInEachRouteGroup()
         {
             using var host = new WmsHost();
 
