@@ -483,7 +483,7 @@ namespace RenmeVia
                         {
                             PalletCode = generate.PalletCode,
                             IsFull = true,
-                            StockStatus = 1,
+                            StockStatus = StockStatusEmun.等待入库.ObjToInt(),
                             Creater = "WMS",
                             CreateDate = DateTime.Now,
                             MaterialType = 2,
@@ -582,7 +582,7 @@ namespace RenmeVia
                         {
                             PalletCode = generate.PalletCode,
                             IsFull = true,
-                            StockStatus = 1,
+                            StockStatus = StockStatusEmun.等待入库.ObjToInt(),
                             Creater = "WMS",
                             CreateDate = DateTime.Now,
                             MaterialType = 0,
@@ -608,7 +608,7 @@ namespace RenmeVia
                             SerialNumber = stockSerial,
                             StockQuantity = 1,
                             OutboundQuantity = 1,
-                            Status = 1,
+                            Status = StockStatusEmun.等待入库.ObjToInt(),
                             Creater = "WMS",
                             CreateDate = DateTime.Now,
                         };
@@ -657,7 +657,7 @@ namespace RenmeVia
                             {
                                 PalletCode = generate.PalletCode,
                                 IsFull = true,
-                                StockStatus = 1,
+                                StockStatus = StockStatusEmun.等待入库.ObjToInt(),
                                 Creater = "WMS",
                                 CreateDate = DateTime.Now,
                                 MaterialType = 0,
@@ -682,7 +682,7 @@ namespace RenmeVia
                                 SerialNumber = targetCodes[2],
                                 StockQuantity = decimal.Parse(targetCodes[3]),
                                 OutboundQuantity = 1,
-                                Status = 1,
+                                Status = StockStatusEmun.等待入库.ObjToInt(),
                                 Creater = "WMS",
                                 CreateDate = DateTime.Now,
                             };
@@ -690,8 +690,8 @@ namespace RenmeVia
                             _unitOfWorkManage.CommitTran();
 
                             // The reply data tells the caller how full lane 2 is: 1 when fewer
-                            // than 50 depth-1 locations have status 0, and 3 otherwise.
-                            var loadWayInfo = _basicService.LocationInfoService.Repository.QueryData(x => x.RoadwayNo == "2" && x.LocationStatus == 0 && x.Depth == 1);
+                            // than 50 depth-1 locations are Free, and 3 otherwise.
+                            var loadWayInfo = _basicService.LocationInfoService.Repository.QueryData(x => x.RoadwayNo == "2" && x.LocationStatus == (int)LocationStatusEnum.Free && x.Depth == 1);
                             if (loadWayInfo.Count < 50)
                             {
                                 return WebResponseContent.Instance.OK(null, 1);
@@ -707,7 +707,7 @@ namespace RenmeVia
                             {
                                 PalletCode = generate.PalletCode,
                                 IsFull = true,
-                                StockStatus = 1,
+                                StockStatus = StockStatusEmun.等待入库.ObjToInt(),
                                 Creater = "WMS",
                                 CreateDate = DateTime.Now,
                                 MaterialType = 1,
@@ -727,7 +727,7 @@ namespace RenmeVia
                                 SerialNumber = targetCodes[2],
                                 StockQuantity = decimal.Parse(targetCodes[3]),
                                 OutboundQuantity = 1,
-                                Status = 1,
+                                Status = StockStatusEmun.等待入库.ObjToInt(),
                                 Creater = "WMS",
                                 CreateDate = DateTime.Now,
                             };
@@ -776,7 +776,7 @@ namespace RenmeVia
                         {
                             PalletCode = generate.PalletCode,
                             IsFull = true,
-                            StockStatus = 1,
+                            StockStatus = StockStatusEmun.等待入库.ObjToInt(),
                             Creater = "WMS",
                             CreateDate = DateTime.Now,
                             MaterialType = 1,
@@ -799,7 +799,7 @@ namespace RenmeVia
                             SerialNumber = stockinfo.PalletCode,
                             StockQuantity = 1,
                             OutboundQuantity = 1,
-                            Status = 1,
+                            Status = StockStatusEmun.等待入库.ObjToInt(),
                             Creater = "WMS",
                             CreateDate = DateTime.Now,
                         };
@@ -811,8 +811,8 @@ namespace RenmeVia
                     else
                     {
                         // A pallet that is already registered is accepted again only while its
-                        // status is still 1.
-                        if (stockinfo1.StockStatus == 1)
+                        // status is still 等待入库.
+                        if (stockinfo1.StockStatus == StockStatusEmun.等待入库.ObjToInt())
                         {
                             return WebResponseContent.Instance.OK(null, 1);
                         }
@@ -836,7 +836,7 @@ namespace RenmeVia
                         {
                             PalletCode = generate.PalletCode,
                             IsFull = true,
-                            StockStatus = 1,
+                            StockStatus = StockStatusEmun.等待入库.ObjToInt(),
                             Creater = "WMS",
                             CreateDate = DateTime.Now,
                             MaterialType = 0,
@@ -857,7 +857,7 @@ namespace RenmeVia
                             SerialNumber = stockSerial,
                             StockQuantity = 1,
                             OutboundQuantity = 1,
-                            Status = 1,
+                            Status = StockStatusEmun.等待入库.ObjToInt(),
                             Creater = "WMS",
                             CreateDate = DateTime.Now,
                         };
@@ -874,7 +874,7 @@ namespace RenmeVia
                     }
                     else
                     {
-                        if (stockinfo2.StockStatus == 1)
+                        if (stockinfo2.StockStatus == StockStatusEmun.等待入库.ObjToInt())
                         {
                             if (nextstockinfo.Count > 40)
                             {
@@ -1357,9 +1357,9 @@ namespace RenmeVia
                     return WebResponseContent.Instance.Error($"未找到该货位信息,货位编号:{LocationCode}");
 
                 }
-                // Status 0 means the front location is empty, so the far location can be picked up
+                // A Free front location is empty, so the far location can be picked up
                 // directly.
-                if (location.LocationStatus==0)
+                if (location.LocationStatus == LocationStatusEnum.Free.ObjToInt())
                 {
                     return WebResponseContent.Instance.OK();
                 }
@@ -2067,9 +2067,9 @@ namespace RenmeVia
             var task = Repository.QueryFirst(x => x.TaskNum == taskNum);
             if (task != null)
             {
-                // Types 100 and 104 are treated as outbound. Their locks go back to InStock or
+                // Outbound and PalletOutbound tasks: their locks go back to InStock or
                 // Pallet, and the stock returns to Storage.
-                if (task.TaskType == 100 || task.TaskType == 104)            //任务类型为出库的才会回退
+                if (task.TaskType == TaskTypeEnum.Outbound.ObjToInt() || task.TaskType == TaskTypeEnum.PalletOutbound.ObjToInt())            //任务类型为出库的才会回退
                 {
                     var location = _basicService.LocationInfoService.Repository.QueryFirst(x => x.LocationCode == task.SourceAddress);        //拿到货位信息
                     if (location.LocationStatus == LocationStatusEnum.Lock.ObjToInt())                                                   //恢复货位信息，回退
@@ -2098,9 +2098,9 @@ namespace RenmeVia
                     return WebResponseContent.Instance.OK("出库任务取消成功");
 
                 }
-                // Types 200 and 204 are treated as inbound. The stock and detail made for them, if
+                // Inbound and PalletInbound tasks: the stock and detail made for them, if
                 // any, are deleted, and the location reserved at TargetAddress is freed.
-                if (task.TaskType == 200 || task.TaskType == 204)            //任务类型为入库的进行取消
+                if (task.TaskType == TaskTypeEnum.Inbound.ObjToInt() || task.TaskType == TaskTypeEnum.PalletInbound.ObjToInt())            //任务类型为入库的进行取消
                 {
                     var location = _basicService.LocationInfoService.Repository.QueryFirst(x => x.LocationCode == task.TargetAddress);        //拿到货位信息
                     if (location.LocationStatus == LocationStatusEnum.Lock.ObjToInt() || location.LocationStatus == LocationStatusEnum.PalletLock.ObjToInt())                                                   //恢复货位信息，回退，货位状态为空闲
