@@ -328,10 +328,10 @@ namespace RenmeVia
             {
                 if (location.Row % 2 == 0)
                 {
-                    var locations = _locationInfoService.Repository.QueryFirst(x => x.Row == location.Row - 1 && x.Layer == location.Layer && x.Column == location.Column && x.RoadwayNo == location.RoadwayNo);
-                    // locations is null when no paired row exists, and reading LocationCode then
+                    var deepLocation = _locationInfoService.Repository.QueryFirst(x => x.Row == location.Row - 1 && x.Layer == location.Layer && x.Column == location.Column && x.RoadwayNo == location.RoadwayNo);
+                    // deepLocation is null when no paired row exists, and reading LocationCode then
                     // throws.
-                    var result = Repository.QueryFirst(x => x.SourceAddress == locations.LocationCode);
+                    var result = Repository.QueryFirst(x => x.SourceAddress == deepLocation.LocationCode);
                     if (result == null)
                     {
                         return false;
@@ -340,8 +340,8 @@ namespace RenmeVia
                 }
                 else
                 {
-                    var locations = _locationInfoService.Repository.QueryFirst(x => x.Row == location.Row + 1 && x.Layer == location.Layer && x.Column == location.Column && x.RoadwayNo == location.RoadwayNo);
-                    var result = Repository.QueryFirst(x => x.SourceAddress == locations.LocationCode);
+                    var deepLocation = _locationInfoService.Repository.QueryFirst(x => x.Row == location.Row + 1 && x.Layer == location.Layer && x.Column == location.Column && x.RoadwayNo == location.RoadwayNo);
+                    var result = Repository.QueryFirst(x => x.SourceAddress == deepLocation.LocationCode);
                     if (result == null)
                     {
                         return false;

@@ -495,23 +495,23 @@ namespace RenmeVia
                 var stockinfo = _stockService.StockInfoService.Repository.QueryFirst(x => x.PalletCode == generate.PalletCode);
                 if (stockinfo != null)
                 {
-                    var loaction = _basicService.LocationInfoService.GetLocationplatform(generate.SourceAddress);
+                    var stationLocation = _basicService.LocationInfoService.GetLocationplatform(generate.SourceAddress);
                     // Location type is chosen from the material type: 1 gives 11, and so does 0 at
                     // station R01-003-041-001-01. Other 0 gives 10, and anything else gives 9.
-                    int loactationType = 9;
+                    int locationType = 9;
                     if (stockinfo.MaterialType == 1 || (generate.SourceAddress == "R01-003-041-001-01" && stockinfo.MaterialType == 0))
                     {
-                        loactationType = 11;
+                        locationType = 11;
                     }
                     else if (stockinfo.MaterialType == 0)
                     {
-                        loactationType = 10;
+                        locationType = 10;
                     }
-                    // loaction.RoadwayNo is read here before loaction is checked for null, so a
-                    // station that is unknown throws and the catch handles it.
-                    var locationEnd = _basicService.LocationInfoService.GetLocation(loaction.RoadwayNo, loactationType);
+                    // stationLocation.RoadwayNo is read here before stationLocation is checked for
+                    // null, so a station that is unknown throws and the catch handles it.
+                    var locationEnd = _basicService.LocationInfoService.GetLocation(stationLocation.RoadwayNo, locationType);
 
-                    if (locationEnd != null && loaction != null)
+                    if (locationEnd != null && stationLocation != null)
                     {
                         var inboundTask = new Dt_Task
                         {
@@ -520,9 +520,9 @@ namespace RenmeVia
                             Roadway = locationEnd.RoadwayNo,                  //巷道号
                             TaskType = TaskTypeEnum.Inbound.ObjToInt(),   //入库
                             TaskStatus = InTaskStatusEnum.新建.ObjToInt(),    //新建
-                            SourceAddress = loaction.LocationCode,        //起始位置
+                            SourceAddress = stationLocation.LocationCode,        //起始位置
                             TargetAddress = locationEnd.LocationCode,     //目标位置
-                            CurrentAddress = loaction.LocationCode,       //当前位置
+                            CurrentAddress = stationLocation.LocationCode,       //当前位置
                             NextAddress = locationEnd.LocationCode,
                             Grade = 1,
                             Depth = locationEnd.Depth,
@@ -537,7 +537,7 @@ namespace RenmeVia
                         {
                             // A pallet coming from a station of location type 5 reserves its
                             // target as PalletLock. All other stations reserve it as Lock.
-                            locationEnd.LocationStatus = loaction.LocationType == 5 ? LocationStatusEnum.PalletLock.ObjToInt() : LocationStatusEnum.Lock.ObjToInt();
+                            locationEnd.LocationStatus = stationLocation.LocationType == 5 ? LocationStatusEnum.PalletLock.ObjToInt() : LocationStatusEnum.Lock.ObjToInt();
                         }
                         BaseDal.AddData(inboundTask);                                //添加入库任务
                         _basicService.LocationInfoService.UpdateData(locationEnd);         //更新货位状态等信息
@@ -547,7 +547,7 @@ namespace RenmeVia
                     }
                     else
                     {
-                        return response = WebResponseContent.Instance.Error($"未找到对应的起点:{generate.SourceAddress},或终点{loaction.RoadwayNo}，信息");
+                        return response = WebResponseContent.Instance.Error($"未找到对应的起点:{generate.SourceAddress},或终点{stationLocation.RoadwayNo}，信息");
                     }
                 }
                 else
@@ -691,8 +691,8 @@ namespace RenmeVia
 
                             // The reply data tells the caller how full lane 2 is: 1 when fewer
                             // than 50 depth-1 locations are Free, and 3 otherwise.
-                            var loadWayInfo = _basicService.LocationInfoService.Repository.QueryData(x => x.RoadwayNo == "2" && x.LocationStatus == (int)LocationStatusEnum.Free && x.Depth == 1);
-                            if (loadWayInfo.Count < 50)
+                            var freeLocations = _basicService.LocationInfoService.Repository.QueryData(x => x.RoadwayNo == "2" && x.LocationStatus == (int)LocationStatusEnum.Free && x.Depth == 1);
+                            if (freeLocations.Count < 50)
                             {
                                 return WebResponseContent.Instance.OK(null, 1);
                             }
@@ -827,7 +827,7 @@ namespace RenmeVia
                 var stockinfo2 = _stockService.StockInfoService.Repository.QueryFirst(x => x.PalletCode == generate.PalletCode);
                 // The count of free type-10 locations in lane 2 decides the reply data: above 40
                 // gives 3, and otherwise 1.
-                var nextstockinfo = _basicService.LocationInfoService.Repository.QueryData(x => x.RoadwayNo == "2" && x.LocationStatus == (int)LocationStatusEnum.Free && x.LocationType == 10);
+                var freeLocations = _basicService.LocationInfoService.Repository.QueryData(x => x.RoadwayNo == "2" && x.LocationStatus == (int)LocationStatusEnum.Free && x.LocationType == 10);
                 if (inboundOrder != null)
                 {
                     if (stockinfo2 == null)
@@ -863,7 +863,7 @@ namespace RenmeVia
                         };
                         _stockService.StockInfoDetailService.AddData(stockdetails);
                         _unitOfWorkManage.CommitTran();
-                        if (nextstockinfo.Count > 40)
+                        if (freeLocations.Count > 40)
                         {
                             return WebResponseContent.Instance.OK(null, 3);
                         }
@@ -876,7 +876,7 @@ namespace RenmeVia
                     {
                         if (stockinfo2.StockStatus == StockStatusEmun.等待入库.ObjToInt())
                         {
-                            if (nextstockinfo.Count > 40)
+                            if (freeLocations.Count > 40)
                             {
                                 return WebResponseContent.Instance.OK(null, 3);
                             }
@@ -909,8 +909,8 @@ namespace RenmeVia
             WebResponseContent response = new WebResponseContent();
             // Reply data is 1 when lane 2 has fewer than 20 free type-9 pallet locations, and 3
             // otherwise.
-            var nextstockinfo = _basicService.LocationInfoService.Repository.QueryData(x => x.RoadwayNo == "2" && x.LocationStatus == (int)LocationStatusEnum.Free && x.LocationType == 9);
-            if (nextstockinfo.Count < 20)
+            var freeLocations = _basicService.LocationInfoService.Repository.QueryData(x => x.RoadwayNo == "2" && x.LocationStatus == (int)LocationStatusEnum.Free && x.LocationType == 9);
+            if (freeLocations.Count < 20)
             {
                 return WebResponseContent.Instance.OK(null, 1);
             }
@@ -1179,8 +1179,8 @@ namespace RenmeVia
                         {
                             // A locked front location is allowed only when some task already takes
                             // from it. Otherwise it is held by something else.
-                            var taskAll = Repository.QueryFirst(x => x.SourceAddress == Result.Item1.LocationCode);
-                            if (taskAll == null)
+                            var frontTask = Repository.QueryFirst(x => x.SourceAddress == Result.Item1.LocationCode);
+                            if (frontTask == null)
                             {
                                 return responseContent = WebResponseContent.Instance.Error("货位被锁定不可出库");
                             }
@@ -1327,30 +1327,30 @@ namespace RenmeVia
             {
                 WebResponseContent responseContent = new WebResponseContent();
                 List<Dt_LocationInfo> dt_LocationInfos = new List<Dt_LocationInfo>();
-                var taskNum = Repository.QueryFirst(x => x.TaskNum == TaskNum);
-                if (taskNum == null)
+                var taskInfo = Repository.QueryFirst(x => x.TaskNum == TaskNum);
+                if (taskInfo == null)
                 {
                     return WebResponseContent.Instance.Error($"未找到该任务信息，任务号：{TaskNum}");
                 }
                 // Source codes have five parts split by '-'. The second part picks the front row:
                 // 001 to 002, and 004 to 003. The last part is set to 01. For "R01-001-005-003-02"
                 // this gives "R01-002-005-003-01".
-                var Loactions = SourceAddress.Split("-");
-                if (Loactions[1] == "001")
+                var codeParts = SourceAddress.Split("-");
+                if (codeParts[1] == "001")
                 {
-                    Loactions[1] = "002";
+                    codeParts[1] = "002";
 
                 }
-                else if (Loactions[1] == "004")
+                else if (codeParts[1] == "004")
                 {
-                    Loactions[1] = "003";
+                    codeParts[1] = "003";
                 }
                 else
                 {
                     return WebResponseContent.Instance.Error("货位解析失败，货位编号：" + SourceAddress);
                 }
-                Loactions[4] = "01";
-                var LocationCode = String.Join("-", Loactions);
+                codeParts[4] = "01";
+                var LocationCode = String.Join("-", codeParts);
                 var location = _basicService.LocationInfoService.Repository.QueryFirst(x => x.LocationCode == LocationCode);
                 if (location == null)
                 {
@@ -1371,14 +1371,14 @@ namespace RenmeVia
                 }
 
                 Dt_LocationInfo location1;
-                int loctaionType = 9;
+                int locationType = 9;
                 // A front location of type 2 is moved to a type-11 location, and all others to
                 // type 9.
                 if (location.LocationType == 2)
                 {
-                    loctaionType = 11;
+                    locationType = 11;
                 }
-                    location1 = _basicService.LocationInfoService.GetLocation(location.RoadwayNo, loctaionType);
+                    location1 = _basicService.LocationInfoService.GetLocation(location.RoadwayNo, locationType);
                 
                 if (location1 != null)
                 {
@@ -1451,49 +1451,49 @@ namespace RenmeVia
                     {
                         RoadwayNo = "2";
                     }
-                    var locationInfos = _basicService.LocationInfoService.Repository.QueryFirst(x => x.RoadwayNo == RoadwayNo && x.LocationStatus == LocationStatusEnum.Pallet.ObjToInt()); //寻找已入库的托盘信息
-                    if (locationInfos != null)
+                    var locationInfo = _basicService.LocationInfoService.Repository.QueryFirst(x => x.RoadwayNo == RoadwayNo && x.LocationStatus == LocationStatusEnum.Pallet.ObjToInt()); //寻找已入库的托盘信息
+                    if (locationInfo != null)
                     {
-                        var stockInfo = _stockService.StockInfoService.Repository.QueryFirst(x => x.LocationCode == locationInfos.LocationCode);
+                        var stockInfo = _stockService.StockInfoService.Repository.QueryFirst(x => x.LocationCode == locationInfo.LocationCode);
                         // Only stock with MaterialType 2 counts as an empty pallet here.
                         if (stockInfo != null && stockInfo.MaterialType == 2)
                         {
-                            var loaction = _basicService.LocationInfoService.GetLocationplatform(generate.SourceAddress);
-                            if (loaction != null)
+                            var stationLocation = _basicService.LocationInfoService.GetLocationplatform(generate.SourceAddress);
+                            if (stationLocation != null)
                             {
                                 var task1 = new Dt_Task
                                 {
                                     PalletCode = stockInfo.PalletCode,
                                     TaskNum = BaseDal.GetTaskNum("SeqTaskNum"),
-                                    Roadway = locationInfos.RoadwayNo,                  //巷道号
+                                    Roadway = locationInfo.RoadwayNo,                  //巷道号
                                     TaskType = TaskTypeEnum.PalletOutbound.ObjToInt(),
                                     TaskStatus = InTaskStatusEnum.新建.ObjToInt(),    //新建
-                                    SourceAddress = locationInfos.LocationCode,        //起始位置
-                                    TargetAddress = loaction.LocationCode,     //目标位置
-                                    CurrentAddress = locationInfos.LocationCode,       //当前位置
-                                    NextAddress = loaction.LocationCode,
+                                    SourceAddress = locationInfo.LocationCode,        //起始位置
+                                    TargetAddress = stationLocation.LocationCode,     //目标位置
+                                    CurrentAddress = locationInfo.LocationCode,       //当前位置
+                                    NextAddress = stationLocation.LocationCode,
                                     Grade = 1,
                                     Creater = "WMS",
-                                    Depth = locationInfos.Depth,
+                                    Depth = locationInfo.Depth,
                                     CreateDate = DateTime.Now,
                                     PalletCodequantity = (int)stockInfo.Materialweight
                                 };
                                 _unitOfWorkManage.BeginTran();
                                 stockInfo.StockStatus = (int)StockStatusEmun.KW_FWCK;
                                 stockInfo.Remark = "等待堆垛机完成出库任务";
-                                if (locationInfos.LocationStatus == LocationStatusEnum.Pallet.ObjToInt())
+                                if (locationInfo.LocationStatus == LocationStatusEnum.Pallet.ObjToInt())
                                 {
-                                    locationInfos.LocationStatus = LocationStatusEnum.PalletLock.ObjToInt();
+                                    locationInfo.LocationStatus = LocationStatusEnum.PalletLock.ObjToInt();
                                 }
                                 BaseDal.AddData(task1);
-                                _basicService.LocationInfoService.UpdateData(locationInfos);
+                                _basicService.LocationInfoService.UpdateData(locationInfo);
                                 _stockService.StockInfoService.Repository.UpdateData(stockInfo);
                                 _unitOfWorkManage.CommitTran();
                                 return WebResponseContent.Instance.OK(null, task1);
                             }
                             return WebResponseContent.Instance.Error("未找到站台编号，编号：" + generate.SourceAddress);
                         }
-                        return WebResponseContent.Instance.Error("无该库位空托为库存信息，库位编号：" + locationInfos.LocationCode);
+                        return WebResponseContent.Instance.Error("无该库位空托为库存信息，库位编号：" + locationInfo.LocationCode);
                     }
                     return WebResponseContent.Instance.Error("该巷道已无空托盘，巷道号:" + RoadwayNo + "巷道");
                 }
@@ -1521,34 +1521,34 @@ namespace RenmeVia
             {
                 for (int i = 0; i < stockinfo.Count; i++)
                 {
-                    var loaction = _basicService.LocationInfoService.Repository.QueryFirst(x => x.LocationCode == stockinfo[i].LocationCode);                                                          //货库信息 
-                    if (loaction != null)
+                    var location = _basicService.LocationInfoService.Repository.QueryFirst(x => x.LocationCode == stockinfo[i].LocationCode);                                                          //货库信息 
+                    if (location != null)
                     {
                         var task = new Dt_Task
                         {
                             PalletCode = stockinfo[i].PalletCode,
                             TaskNum = BaseDal.GetTaskNum("SeqTaskNum"),
-                            Roadway = loaction.RoadwayNo,                  //巷道号
+                            Roadway = location.RoadwayNo,                  //巷道号
                             TaskType = TaskTypeEnum.Outbound.ObjToInt(),
                             TaskStatus = InTaskStatusEnum.新建.ObjToInt(),    //新建
-                            SourceAddress = loaction.LocationCode,//起始位置
+                            SourceAddress = location.LocationCode,//起始位置
                             Grade = 1,
                             Creater = "WMS",
-                            Depth = loaction.Depth,
+                            Depth = location.Depth,
                             CreateDate = DateTime.Now,
                             PalletCodequantity = (int)stockinfo[i].Materialweight,
                             PLCTo = generate.TargetAddress == "R01-002-041-011-01" ? 1 : 2,
                         };
-                        if (loaction.RoadwayNo == "1")
+                        if (location.RoadwayNo == "1")
                         {
                             task.TargetAddress = "R01-002-041-011-01";       //目标位置
-                            task.CurrentAddress = loaction.LocationCode;      //当前位置
+                            task.CurrentAddress = location.LocationCode;      //当前位置
                             task.NextAddress = "R01-002-041-011-01";
                         }
                         else
                         {
                             task.TargetAddress = "R02-002-027-011-01";       //目标位置
-                            task.CurrentAddress = loaction.LocationCode;      //当前位置
+                            task.CurrentAddress = location.LocationCode;      //当前位置
                             task.NextAddress = "R02-002-027-011-01";
                         }
                         // Each pallet gets its own transaction, so earlier pallets stay committed
@@ -1556,12 +1556,12 @@ namespace RenmeVia
                         _unitOfWorkManage.BeginTran();
                         stockinfo[i].StockStatus = (int)StockStatusEmun.KW_FWCK;
                         stockinfo[i].Remark = "等待堆垛机完成出库任务";
-                        if (loaction.LocationStatus == LocationStatusEnum.InStock.ObjToInt())
+                        if (location.LocationStatus == LocationStatusEnum.InStock.ObjToInt())
                         {
-                            loaction.LocationStatus = LocationStatusEnum.Lock.ObjToInt();
+                            location.LocationStatus = LocationStatusEnum.Lock.ObjToInt();
                         }
                         BaseDal.AddData(task);
-                        _basicService.LocationInfoService.UpdateData(loaction);                                                       //更新货库状态
+                        _basicService.LocationInfoService.UpdateData(location);                                                       //更新货库状态
                         // The whole list is updated on every loop pass, not only the current
                         // pallet.
                         _stockService.StockInfoService.Repository.UpdateData(stockinfo);                                              //更新库存状态
@@ -1623,23 +1623,23 @@ namespace RenmeVia
                                 }
                                 // Goods leave through R01-002-044-001-01, and empty pallets
                                 // through R01-002-043-001-01.
-                                var loaction = "R01-002-044-001-01";
+                                var stationCode = "R01-002-044-001-01";
                                 if (stockt.MaterialType == 2)
                                 {
-                                    loaction = "R01-002-043-001-01";
+                                    stationCode = "R01-002-043-001-01";
                                 }
-                                var loactionRoad = _basicService.LocationInfoService.GetLocationplatform(loaction);                  //获取巷道口站台
+                                var stationLocation = _basicService.LocationInfoService.GetLocationplatform(stationCode);                  //获取巷道口站台
                                 var task1 = new Dt_Task
                                 {
                                     PalletCode = stockt.PalletCode,
                                     TaskNum = BaseDal.GetTaskNum("SeqTaskNum"),
-                                    Roadway = loactionRoad.RoadwayNo,                  //巷道号
+                                    Roadway = stationLocation.RoadwayNo,                  //巷道号
                                     TaskType = TaskTypeEnum.Outbound.ObjToInt(),
                                     TaskStatus = InTaskStatusEnum.新建.ObjToInt(),    //新建
                                     SourceAddress = location.LocationCode,        //起始位置
-                                    TargetAddress = loactionRoad.LocationCode,     //目标位置
+                                    TargetAddress = stationLocation.LocationCode,     //目标位置
                                     CurrentAddress = location.LocationCode,       //当前位置
-                                    NextAddress = loactionRoad.LocationCode,
+                                    NextAddress = stationLocation.LocationCode,
                                     Grade = 1,
                                     Creater = "WMS",
                                     Depth = location.Depth,
@@ -2084,11 +2084,11 @@ namespace RenmeVia
                     var stockInfo = _stockService.StockInfoService.Repository.QueryFirst(x => x.PalletCode == task.PalletCode);                    //根据修改货位编码信息拿到对应的库存信息
                     stockInfo.StockStatus = (int)StockStatusEmun.Storage;                                                                       //回退
                     _stockService.StockInfoService.Repository.UpdateData(stockInfo);                                                            //更新库存状态
-                    var BacthInfo = _stockService.StockInfoDetailService.Repository.QueryFirst(x => x.StockId == stockInfo.Id);                 //查询明细状态
-                    if (BacthInfo != null)
+                    var batchInfo = _stockService.StockInfoDetailService.Repository.QueryFirst(x => x.StockId == stockInfo.Id);                 //查询明细状态
+                    if (batchInfo != null)
                     {
-                        BacthInfo.Status = (int)StockStatusEmun.Storage;
-                        _stockService.StockInfoDetailService.Repository.UpdateData(BacthInfo);                                                      //更新明细状态
+                        batchInfo.Status = (int)StockStatusEmun.Storage;
+                        _stockService.StockInfoDetailService.Repository.UpdateData(batchInfo);                                                      //更新明细状态
                     }
                     // The task is deleted and then also passed to DeleteAndMoveIntoHty, so what it
                     // does with a row already removed decides whether history is written.
@@ -2112,10 +2112,10 @@ namespace RenmeVia
                     if (stockInfo != null)
                     {
                         _stockService.StockInfoService.Repository.DeleteData(stockInfo);                                                            //删除库存信息
-                        var BacthInfo = _stockService.StockInfoDetailService.Repository.QueryFirst(x => x.StockId == stockInfo.Id);                 //查询明细状态
-                        if (BacthInfo != null)
+                        var batchInfo = _stockService.StockInfoDetailService.Repository.QueryFirst(x => x.StockId == stockInfo.Id);                 //查询明细状态
+                        if (batchInfo != null)
                         {
-                            _stockService.StockInfoDetailService.Repository.DeleteData(BacthInfo);                                                      //删除明细
+                            _stockService.StockInfoDetailService.Repository.DeleteData(batchInfo);                                                      //删除明细
                         }
                     }
                     Repository.DeleteData(task);                                                                                                       //删除入库任务
