@@ -220,13 +220,13 @@ namespace RenmeVia
                 // The pallet has left the source, so the point becomes Free again. The target
                 // point now holds the pallet and becomes InStock.
                 cachePointStart.PointStatus = LocationStatusEnum.Free.ObjToInt();
-                _basicService.CachePointService.Repository.UpdateData((cachePointStart));
+                _basicService.CachePointService.Repository.UpdateData(cachePointStart);
             }
             var cachePointEnd = _basicService.CachePointService.Repository.QueryFirst(x => x.PointCode == task.TargetAddress);
             if (cachePointEnd != null)
             {
                 cachePointEnd.PointStatus = LocationStatusEnum.InStock.ObjToInt();
-                _basicService.CachePointService.Repository.UpdateData((cachePointEnd));
+                _basicService.CachePointService.Repository.UpdateData(cachePointEnd);
             }
             // The operate type depends on the current user: UserId 0 is recorded as automatic
             // work, and any other user as NoAuto.
@@ -286,7 +286,7 @@ namespace RenmeVia
                 var checkResult = CheckRequestInbound(stationCode, palletCode, false);
                 if (!checkResult.Item1)
                 {
-                    return result = WebResponseContent.Instance.Error(checkResult.Item2);
+                    return WebResponseContent.Instance.Error(checkResult.Item2);
                 }
                 result = AssignLocUpdateData(stationCode, TaskTypeEnum.PalletInbound.ObjToInt(), palletCode, false);
             }
@@ -312,7 +312,7 @@ namespace RenmeVia
                 var checkResult = CheckRequestInbound(stationCode, palletCode, true, stockInfo);
                 if (!checkResult.Item1)
                 {
-                    return result = WebResponseContent.Instance.Error(checkResult.Item2);
+                    return WebResponseContent.Instance.Error(checkResult.Item2);
                 }
                 // isUpdateStock true makes AssignLocUpdateData lock the location as Lock, and move
                 // the stock into 入库中.
@@ -375,7 +375,7 @@ namespace RenmeVia
                         }
                         else
                         {
-                            return result = WebResponseContent.Instance.Error("未找到库存信息");
+                            return WebResponseContent.Instance.Error("未找到库存信息");
                         }
                     }
                     else
@@ -390,9 +390,9 @@ namespace RenmeVia
                     _basicService.LocationInfoService.Repository.UpdateData(location);
 
                     _recordService.LocationStatusChangeRecordSetvice.AddLocationStatusChangeRecord(location, locationOldStatus, StockChangeType.Entry.ObjToInt(), orderNo, task.TaskNum);
-                    return result = WebResponseContent.Instance.OK();
+                    return WebResponseContent.Instance.OK();
                 }
-                return result = WebResponseContent.Instance.Error("未找到可分配货位");
+                return WebResponseContent.Instance.Error("未找到可分配货位");
             }
             catch (Exception ex)
             {
@@ -462,15 +462,13 @@ namespace RenmeVia
         /// <returns></returns>
         public WebResponseContent GenerateInventoryInformation(ITaskService.GenerateInv generate)
         {
-            WebResponseContent response = new WebResponseContent();
-
             try
             {
                 // Refuses when any task already exists for this pallet code.
                 var task = Repository.QueryFirst(x => x.PalletCode == generate.PalletCode);
                 if (task != null)
                 {
-                    return response = WebResponseContent.Instance.Error("已有该托盘的入库任务，托盘号：" + task.PalletCode);
+                    return WebResponseContent.Instance.Error("已有该托盘的入库任务，托盘号：" + task.PalletCode);
                 }
                 // At these stations a placeholder stock of MaterialType 2 is made when none
                 // exists. The query after this then finds it.
@@ -543,22 +541,22 @@ namespace RenmeVia
                         _basicService.LocationInfoService.UpdateData(locationEnd);         //更新货位状态等信息
                         _unitOfWorkManage.CommitTran();
 
-                        return response = WebResponseContent.Instance.OK(null, inboundTask);
+                        return WebResponseContent.Instance.OK(null, inboundTask);
                     }
                     else
                     {
-                        return response = WebResponseContent.Instance.Error($"未找到对应的起点:{generate.SourceAddress},或终点{stationLocation.RoadwayNo}，信息");
+                        return WebResponseContent.Instance.Error($"未找到对应的起点:{generate.SourceAddress},或终点{stationLocation.RoadwayNo}，信息");
                     }
                 }
                 else
                 {
-                    return response = WebResponseContent.Instance.Error("组盘，请核对托盘号:" + generate.PalletCode);
+                    return WebResponseContent.Instance.Error("组盘，请核对托盘号:" + generate.PalletCode);
                 }
             }
             catch (Exception ex)
             {
                 _unitOfWorkManage.RollbackTran();
-                return response = WebResponseContent.Instance.Error("生成入库任务出错，出错信息:" + ex.Message);
+                return WebResponseContent.Instance.Error("生成入库任务出错，出错信息:" + ex.Message);
 
             }
         }
@@ -567,7 +565,6 @@ namespace RenmeVia
         {
             try
             {
-                WebResponseContent response = new WebResponseContent();
                 // The first two characters of the barcode select the inbound order by
                 // UpperOrderNo. A code shorter than 2 characters throws.
                 var result = generate.PalletCode.Substring(0, 2);
@@ -636,7 +633,6 @@ namespace RenmeVia
         }
         public WebResponseContent Queryinventory2(ITaskService.GenerateInv generate)
         {
-            WebResponseContent response = new WebResponseContent();
             try
             {
                 var stockInfo = _stockService.StockInfoService.Repository.QueryFirst(x => x.PalletCode == generate.PalletCode);
@@ -763,7 +759,6 @@ namespace RenmeVia
         {
             try
             {
-                WebResponseContent response = new WebResponseContent();
                 // Codes that start with "B-" are registered as MaterialType 1 stock, with the
                 // whole code used for every detail field.
                 var result = generate.PalletCode.Substring(0, 2);
@@ -906,7 +901,6 @@ namespace RenmeVia
         //查询2巷道空闲托盘货位是否少于20
         public WebResponseContent PalletQueryinventory()
         {
-            WebResponseContent response = new WebResponseContent();
             // Reply data is 1 when lane 2 has fewer than 20 free type-9 pallet locations, and 3
             // otherwise.
             var freeLocations = _basicService.LocationInfoService.Repository.QueryData(x => x.RoadwayNo == "2" && x.LocationStatus == (int)LocationStatusEnum.Free && x.LocationType == 9);
@@ -1019,7 +1013,7 @@ namespace RenmeVia
                 var outStockLockInfo = _outboundService.OutboundStockLockInfoService.GetByOrderDetailId(order.Id);
                 if (outStockLockInfo != null && outStockLockInfo.Count > 0)
                 {
-                    var stockInfos2 = _stockService.StockInfoService.Repository.GetStockInfosByPalletCodes(outStockLockInfo.Select(x => { return x.PalletCode; }).Distinct().ToList());
+                    var stockInfos2 = _stockService.StockInfoService.Repository.GetStockInfosByPalletCodes(outStockLockInfo.Select(x => x.PalletCode).Distinct().ToList());
                     tasks = GetTasks(stockInfos2);
                 }
             }
@@ -1182,7 +1176,7 @@ namespace RenmeVia
                             var frontTask = Repository.QueryFirst(x => x.SourceAddress == Result.Item1.LocationCode);
                             if (frontTask == null)
                             {
-                                return responseContent = WebResponseContent.Instance.Error("货位被锁定不可出库");
+                                return WebResponseContent.Instance.Error("货位被锁定不可出库");
                             }
                             Repository.AddData(task[i]);//添加任务
                             locationInfo.LocationStatus = LocationStatusEnum.Lock.ObjToInt();//更新原货位状态
@@ -1196,7 +1190,7 @@ namespace RenmeVia
                     {
                         // A missing location returns an error with the message "任务异常" and stops the
                         // loop without a commit.
-                        return responseContent = WebResponseContent.Instance.Error("任务异常");
+                        return WebResponseContent.Instance.Error("任务异常");
                     }
                 }
                 _unitOfWorkManage.CommitTran();
@@ -1251,16 +1245,16 @@ namespace RenmeVia
 
 
                                 _recordService.LocationStatusChangeRecordSetvice.AddLocationStatusChangeRecord(locationInfo, LocationStatus, StockChangeType.Adjust.ObjToInt(), "", task.TaskNum);//货位动作记录
-                                return responseContent = WebResponseContent.Instance.OK();
+                                return WebResponseContent.Instance.OK();
                             }
                             else
                             {
-                                return responseContent = WebResponseContent.Instance.Error("移库任务生成失败");
+                                return WebResponseContent.Instance.Error("移库任务生成失败");
                             }
 
 
                         }
-                        return responseContent = WebResponseContent.Instance.Error("未找到库存信息");
+                        return WebResponseContent.Instance.Error("未找到库存信息");
 
 
 
@@ -1285,16 +1279,16 @@ namespace RenmeVia
 
 
                                 _recordService.LocationStatusChangeRecordSetvice.AddLocationStatusChangeRecord(locationInfo, LocationStatus, StockChangeType.Adjust.ObjToInt(), "", task.TaskNum);//货位动作记录
-                                return responseContent = WebResponseContent.Instance.OK();
+                                return WebResponseContent.Instance.OK();
                             }
                             else
                             {
-                                return responseContent = WebResponseContent.Instance.Error("移库任务生成失败");
+                                return WebResponseContent.Instance.Error("移库任务生成失败");
                             }
 
 
                         }
-                        return responseContent = WebResponseContent.Instance.Error("未找到库存信息");
+                        return WebResponseContent.Instance.Error("未找到库存信息");
 
 
 
@@ -1325,7 +1319,6 @@ namespace RenmeVia
         {
             try
             {
-                WebResponseContent responseContent = new WebResponseContent();
                 List<Dt_LocationInfo> dt_LocationInfos = new List<Dt_LocationInfo>();
                 var taskInfo = Repository.QueryFirst(x => x.TaskNum == TaskNum);
                 if (taskInfo == null)
@@ -1438,7 +1431,6 @@ namespace RenmeVia
         {
             try
             {
-                WebResponseContent response = new WebResponseContent();
                 // Only one empty-pallet outbound per station: any task that already targets this
                 // station blocks another.
                 var task = Repository.QueryFirst(x => x.TargetAddress == generate.SourceAddress);
@@ -1578,7 +1570,7 @@ namespace RenmeVia
                 // overwritten.
                 return response;
             }
-            return response = WebResponseContent.Instance.Error("未找到出库的库存信息");
+            return WebResponseContent.Instance.Error("未找到出库的库存信息");
         }
         /// <summary>
         /// 人工手动出库
@@ -1587,7 +1579,6 @@ namespace RenmeVia
         /// <returns></returns>
         public WebResponseContent ManualOutbound(SaveModel saveModel)
         {
-            WebResponseContent response = new WebResponseContent();
             try
             {
                 List<Dt_StockInfo> dt_StockInfos = new List<Dt_StockInfo>();
@@ -1656,17 +1647,17 @@ namespace RenmeVia
                             }
                             else
                             {
-                                return response = WebResponseContent.Instance.Error("出库失败，只可出库1巷道的托盘和成品");
+                                return WebResponseContent.Instance.Error("出库失败，只可出库1巷道的托盘和成品");
                             }
                         }
                         else
                         {
-                            return response = WebResponseContent.Instance.Error("出库失败，请不要选择原材料出库");
+                            return WebResponseContent.Instance.Error("出库失败，请不要选择原材料出库");
                         }
                     }
                     else
                     {
-                        return response = WebResponseContent.Instance.Error("出库失败，请选择已入库的库存信息进行出库");
+                        return WebResponseContent.Instance.Error("出库失败，请选择已入库的库存信息进行出库");
                     }
                 }
                 // Tasks are posted to the controller before the database transaction. If the
@@ -1681,12 +1672,12 @@ namespace RenmeVia
                     BaseDal.AddData(dt_Tasks);  //添加出库任务
                 }
                 _unitOfWorkManage.CommitTran();
-                return response = WebResponseContent.Instance.OK();
+                return WebResponseContent.Instance.OK();
             }
             catch (Exception ex)
             {
                 _unitOfWorkManage.RollbackTran();
-                return response = WebResponseContent.Instance.Error("出库失败，报错信息：" + ex.Message);
+                return WebResponseContent.Instance.Error("出库失败，报错信息：" + ex.Message);
             }
         }              //手动出库
         /// <summary>
@@ -1696,7 +1687,6 @@ namespace RenmeVia
         /// <returns></returns>
         public WebResponseContent ManualOutbound2(SaveModel saveModel)
         {
-            WebResponseContent response = new WebResponseContent();
             try
             {
                 List<Dt_StockInfo> dt_StockInfos = new List<Dt_StockInfo>();
@@ -1706,9 +1696,9 @@ namespace RenmeVia
 
                 // Candidates are loaded once up front: in-storage raw material, InStock locations
                 // and in-storage details. Pallets with none of these are skipped without an error.
-                var stockinfo = _stockService.StockInfoService.Repository.QueryData(x => x.StockStatus == (int)StockStatusEmun.Storage && x.MaterialType == 0).ToList();                                                          //货库信息 
-                var locationinfo = _basicService.LocationInfoService.Repository.QueryData(x => x.LocationStatus == LocationStatusEnum.InStock.ObjToInt()).ToList();                                                          //货库信息 
-                var stockDetailinfo = _stockService.StockInfoDetailService.Repository.QueryData(x => x.Status == (int)StockStatusEmun.Storage).ToList();
+                var stockinfo = _stockService.StockInfoService.Repository.QueryData(x => x.StockStatus == (int)StockStatusEmun.Storage && x.MaterialType == 0);                                                          //货库信息 
+                var locationinfo = _basicService.LocationInfoService.Repository.QueryData(x => x.LocationStatus == LocationStatusEnum.InStock.ObjToInt());                                                          //货库信息 
+                var stockDetailinfo = _stockService.StockInfoDetailService.Repository.QueryData(x => x.Status == (int)StockStatusEmun.Storage);
 
                 // DelKeys[0] holds a JSON array of pallet codes, and DelKeys[1] holds the PLCTo
                 // number.
@@ -1778,12 +1768,12 @@ namespace RenmeVia
                 _unitOfWorkManage.CommitTran();
                 // The message reports how many were asked for against how many tasks were built.
                 // Skipped pallets are only shown by the difference.
-                return response = WebResponseContent.Instance.OK($"出库成功，出库总数：{palletCodes.Count}，成功数量：{dt_StockInfos.Count}");
+                return WebResponseContent.Instance.OK($"出库成功，出库总数：{palletCodes.Count}，成功数量：{dt_StockInfos.Count}");
             }
             catch (Exception ex)
             {
                 _unitOfWorkManage.RollbackTran();
-                return response = WebResponseContent.Instance.Error("出库失败，报错信息：" + ex.Message);
+                return WebResponseContent.Instance.Error("出库失败，报错信息：" + ex.Message);
             }
         }              //手动出库
 
@@ -2010,7 +2000,6 @@ namespace RenmeVia
         /// <returns></returns>
         public WebResponseContent ManualOutboundDeleteinventory(SaveModel saveModel)
         {
-            WebResponseContent response = new WebResponseContent();
             try
             {
                 List<Dt_StockInfo> dt_StockInfos = new List<Dt_StockInfo>();
@@ -2036,7 +2025,7 @@ namespace RenmeVia
                     }
                     else
                     {
-                        return response = WebResponseContent.Instance.Error("出库失败，该库存信息不可进行出库");
+                        return WebResponseContent.Instance.Error("出库失败，该库存信息不可进行出库");
                     }
                 }
                 _unitOfWorkManage.BeginTran();
@@ -2047,12 +2036,12 @@ namespace RenmeVia
                 }
                 _basicService.LocationInfoService.Repository.UpdateData(dt_LocationInfos);
                 _unitOfWorkManage.CommitTran();
-                return response = WebResponseContent.Instance.OK();
+                return WebResponseContent.Instance.OK();
             }
             catch (Exception ex)
             {
                 _unitOfWorkManage.RollbackTran();
-                return response = WebResponseContent.Instance.Error("手动出库信息失败，报错信息：" + ex.Message);
+                return WebResponseContent.Instance.Error("手动出库信息失败，报错信息：" + ex.Message);
             }
         }
         /// <summary>
@@ -2062,8 +2051,6 @@ namespace RenmeVia
         /// <returns></returns>
         public WebResponseContent Cancelinventory(int taskNum)
         {
-            WebResponseContent response = new WebResponseContent();
-
             var task = Repository.QueryFirst(x => x.TaskNum == taskNum);
             if (task != null)
             {
