@@ -56,7 +56,7 @@ namespace RenmeVia
             decimal QuantityInit = 0;
             var stockInfo = _stockService.StockInfoService.Repository.GetStockInfo(task.PalletCode);
             var locationInfo = _basicService.LocationInfoService.Repository.QueryFirst(x => x.LocationCode == task.TargetAddress);
-            var batchs = _stockService.StockInfoDetailService.Repository.QueryFirst(x => x.OrderNo == task.PalletCode);
+            var batchInfo = _stockService.StockInfoDetailService.Repository.QueryFirst(x => x.OrderNo == task.PalletCode);
 
             #region 操作前检查
             var checkResult = CheckCompleted(stockInfo, locationInfo);
@@ -77,10 +77,10 @@ namespace RenmeVia
             stockInfo.LocationCode = task.TargetAddress;
             stockInfo.StockStatus = (int)StockStatusEmun.Storage;
             _stockService.StockInfoService.Repository.UpdateData(stockInfo);
-            if (batchs != null)
+            if (batchInfo != null)
             {
-                batchs.Status = (int)StockStatusEmun.Storage;
-                _stockService.StockInfoDetailService.Repository.UpdateData(batchs);
+                batchInfo.Status = (int)StockStatusEmun.Storage;
+                _stockService.StockInfoDetailService.Repository.UpdateData(batchInfo);
             }
             
             //计算修改数量

@@ -666,7 +666,7 @@ namespace RenmeVia
                             // OrderNo is stored as BatchNoName.
                             var batchnos = targetCodes[1].Substring(2, 8);
 
-                            var orderno = _inboundService.InbounOrderService.Repository.QueryFirst(x => x.UpperOrderNo == batchnos);
+                            var batchOrder = _inboundService.InbounOrderService.Repository.QueryFirst(x => x.UpperOrderNo == batchnos);
                             var stockdetails = new Dt_StockInfoDetail
                             {
                                 StockId = stockinfo.Id,
@@ -674,7 +674,7 @@ namespace RenmeVia
                                 MaterielName = inboundOrder.OrderName,
                                 OrderNo = inboundOrder.OrderNo,
                                 BatchNo = targetCodes[1],
-                                BatchNoName = orderno.OrderNo,
+                                BatchNoName = batchOrder.OrderNo,
                                 SerialNumber = targetCodes[2],
                                 StockQuantity = decimal.Parse(targetCodes[3]),
                                 OutboundQuantity = 1,
@@ -968,14 +968,14 @@ namespace RenmeVia
         public (List<Dt_Task>, List<Dt_StockInfo>?, List<Dt_OutboundOrderDetail>?, List<Dt_OutStockLockInfo>?, List<Dt_LocationInfo>?) OutboundTaskDataHandle(int orderDetailId, List<StockSelectViewDTO> stockSelectViews)
         {
             var tasks = new List<Dt_Task>();
-            var order = _outboundService.OutboundOrderDetailService.Repository.QueryFirst(x => x.Id == orderDetailId);
-            if (order == null)
+            var orderDetail = _outboundService.OutboundOrderDetailService.Repository.QueryFirst(x => x.Id == orderDetailId);
+            if (orderDetail == null)
             {
                 throw new Exception("未找到出库单明细信息");
             }
             // The selected quantity may not exceed the amount still unlocked. With OrderQuantity
             // 10 and LockQuantity 6, at most 4 can be chosen.
-            if (stockSelectViews.Sum(x => x.UseableQuantity) > order.OrderQuantity - order.LockQuantity)
+            if (stockSelectViews.Sum(x => x.UseableQuantity) > orderDetail.OrderQuantity - orderDetail.LockQuantity)
             {
                 throw new Exception("选择数量超出单据数量");
             }
@@ -985,10 +985,10 @@ namespace RenmeVia
             List<Dt_LocationInfo>? locationInfos = null;
             // Only a Wait detail gets new stock assigned. Other states rebuild tasks from existing
             // lock records and return null for the update lists.
-            if (order.OrderDetailStatus == (int)OrderDetailStatusEnum.Wait)
+            if (orderDetail.OrderDetailStatus == (int)OrderDetailStatusEnum.Wait)
             {
                 //分配库存
-                var Result = _outboundService.OutboundOrderDetailService.AssignStockOutbound(order, stockSelectViews);
+                var Result = _outboundService.OutboundOrderDetailService.AssignStockOutbound(orderDetail, stockSelectViews);
                 if (Result.Item1 != null && Result.Item1.Count > 0)
                 {
                     //生成出库任务
@@ -1010,7 +1010,7 @@ namespace RenmeVia
             }
             else
             {
-                var outStockLockInfo = _outboundService.OutboundStockLockInfoService.GetByOrderDetailId(order.Id);
+                var outStockLockInfo = _outboundService.OutboundStockLockInfoService.GetByOrderDetailId(orderDetail.Id);
                 if (outStockLockInfo != null && outStockLockInfo.Count > 0)
                 {
                     var stockInfos2 = _stockService.StockInfoService.Repository.GetStockInfosByPalletCodes(outStockLockInfo.Select(x => x.PalletCode).Distinct().ToList());
