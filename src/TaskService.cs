@@ -1363,7 +1363,6 @@ namespace RenmeVia
                     return WebResponseContent.Instance.Error("未找到该货位的库存信息,货位编号:" + LocationCode);
                 }
 
-                Dt_LocationInfo location1;
                 int locationType = 9;
                 // A front location of type 2 is moved to a type-11 location, and all others to
                 // type 9.
@@ -1371,8 +1370,8 @@ namespace RenmeVia
                 {
                     locationType = 11;
                 }
-                    location1 = _basicService.LocationInfoService.GetLocation(location.RoadwayNo, locationType);
-                
+                var location1 = _basicService.LocationInfoService.GetLocation(location.RoadwayNo, locationType);
+
                 if (location1 != null)
                 {
                     var task = new Dt_Task
